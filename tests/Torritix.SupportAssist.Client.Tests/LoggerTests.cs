@@ -77,9 +77,8 @@ namespace Torritix.SupportAssist.Client.Tests
         [Fact]
         public void LogPathDefaultsToCommonApplicationDataAndFollowsTheNewestLogger()
         {
-            FileAppender appender = ((Hierarchy)log4net.LogManager.GetRepository()).Root.Appenders.OfType<FileAppender>().Single();
-
             LogManager.GetLogger("path.default", "  ");
+            FileAppender appender = ((Hierarchy)log4net.LogManager.GetRepository()).Root.Appenders.OfType<FileAppender>().Single();
             Assert.Equal(
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                     "Torritix", "SupportAssist", "Agent", "logs", "Application", "SupportAssistAgent.log"),
