@@ -35,7 +35,7 @@ namespace Torritix.SupportAssist.Client.Logger
                         string location = Assembly.GetExecutingAssembly().Location;
                         if (!string.IsNullOrWhiteSpace(location) && File.Exists(Path.Combine(Path.GetDirectoryName(location), "log4net5.config")))
                         {
-                            log4NetConfig.Load(File.OpenRead(Path.Combine(Path.GetDirectoryName(location), "log4net5.config")));
+                            log4NetConfig.Load(Path.Combine(Path.GetDirectoryName(location), "log4net5.config"));
                             // The config file must have a log4net root element; the whole document
                             // is not passed.
                             XmlConfigurator.Configure(log4NetConfig["log4net"]);

@@ -16,6 +16,9 @@ namespace Torritix.SupportAssist.Client.Logger
     {
         private readonly ILog _log;
 
+        // The newest path given to any Logger, kept for the Loggers made without one.
+        private static string _logFilePath;
+
         public Logger(string type, string logFilePath = null)
         {
             _log = log4net.LogManager.GetLogger(type);
@@ -24,7 +27,11 @@ namespace Torritix.SupportAssist.Client.Logger
 
         private static void SetLogPath(string logFilePath = null)
         {
-            // An empty or whitespace path falls back to the shared data folder, e.g.
+            // A Logger made without a path keeps the path that an earlier Logger gave.
+            logFilePath = !string.IsNullOrWhiteSpace(logFilePath) ? logFilePath : _logFilePath;
+            _logFilePath = logFilePath;
+
+            // With no path given now or before, it falls back to the shared data folder, e.g.
             // ProgramData\Torritix\SupportAssist\Agent\logs\Application\SupportAssistAgent.log.
             string logPath = !string.IsNullOrWhiteSpace(logFilePath) ? logFilePath
                 : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
@@ -32,10 +39,11 @@ namespace Torritix.SupportAssist.Client.Logger
 
             try
             {
-                // Check for store app location and use its log path
+                // A store app's install folder is read-only, so it logs to the user's local data folder.
                 if (Assembly.GetExecutingAssembly().Location.Contains("WindowsApps"))
                 {
-                    logPath = Assembly.GetExecutingAssembly().Location;
+                    logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                                      "Torritix", "SupportAssist", "Agent", "logs", "Application", "SupportAssistAgent.log");
                 }
 
                 // Repoints every file appender on the root, so each new Logger with a different

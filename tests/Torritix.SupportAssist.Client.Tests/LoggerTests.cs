@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using log4net.Appender;
-using log4net.Repository.Hierarchy;
 using Torritix.SupportAssist.Client.Logger;
 using Xunit;
 using LogManager = Torritix.SupportAssist.Client.Logger.LogManager;
@@ -20,6 +18,38 @@ namespace Torritix.SupportAssist.Client.Tests
     {
         private static string NewLogFile() =>
             Path.Combine(Path.GetTempPath(), "logger-tests-" + Guid.NewGuid().ToString("N"), "app.log");
+
+        /// <summary>Puts the example and the library in a folder of their own.</summary>
+        private static void CopyExample(string folder)
+        {
+            Directory.CreateDirectory(folder);
+            foreach (string name in new[] { "LogExample.dll", "LogExample.runtimeconfig.json", "Torritix.SupportAssist.Client.dll", "log4net.dll" })
+            {
+                File.Copy(Path.Combine(AppContext.BaseDirectory, name), Path.Combine(folder, name));
+            }
+        }
+
+        /// <summary>
+        /// Runs the example from the folder in a process of its own, since LogManager configures once
+        /// per process, with one line on its input; its LocalApplicationData is the folder's parent.
+        /// </summary>
+        private static void RunExample(string folder, string line, params string[] arguments)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true };
+            start.ArgumentList.Add(Path.Combine(folder, "LogExample.dll"));
+            foreach (string argument in arguments)
+            {
+                start.ArgumentList.Add(argument);
+            }
+            start.Environment["XDG_DATA_HOME"] = Path.GetDirectoryName(folder);
+            using (Process example = Process.Start(start))
+            {
+                example.StandardInput.WriteLine(line);
+                example.StandardInput.Close();
+                example.WaitForExit();
+                Assert.Equal(0, example.ExitCode);
+            }
+        }
 
         [Fact]
         public void NamedLoggerWritesInfoAndAboveInDefaultLayout()
@@ -77,23 +107,40 @@ namespace Torritix.SupportAssist.Client.Tests
         [Fact]
         public void LogPathDefaultsToCommonApplicationDataAndFollowsTheNewestLogger()
         {
-            LogManager.GetLogger("path.default", "  ");
-            FileAppender appender = ((Hierarchy)log4net.LogManager.GetRepository()).Root.Appenders.OfType<FileAppender>().Single();
-            Assert.Equal(
+            // A logger without a path keeps the path an earlier one gave, so the default shows only
+            // in a process of its own, where the example is given no path.
+            string line = Guid.NewGuid().ToString("N");
+            RunExample(AppContext.BaseDirectory, line);
+            Assert.EndsWith(" INFO LogExample.Program - " + line, File.ReadAllLines(
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                    "Torritix", "SupportAssist", "Agent", "logs", "Application", "SupportAssistAgent.log"),
-                appender.File);
+                    "Torritix", "SupportAssist", "Agent", "logs", "Application", "SupportAssistAgent.log")).Last());
 
             string firstFile = NewLogFile();
             string secondFile = NewLogFile();
             ILogger first = LogManager.GetLogger("path.first", firstFile);
             ILogger second = LogManager.GetLogger("path.second", secondFile);
+            ILogger third = LogManager.GetLogger("path.third");
             first.Info("from first");
             second.Info("from second");
+            third.Info("from third");
 
             Assert.False(File.Exists(firstFile) && new FileInfo(firstFile).Length > 0);
-            Assert.Equal(new[] { "path.first - from first", "path.second - from second" },
+            Assert.Equal(new[] { "path.first - from first", "path.second - from second", "path.third - from third" },
                 File.ReadAllLines(secondFile).Select(line => line.Substring(line.IndexOf(" path.") + 1)));
+        }
+
+        [Fact]
+        public void StoreAppInstallLogsToLocalApplicationData()
+        {
+            string folder = Path.Combine(Path.GetDirectoryName(NewLogFile()), "WindowsApps", "client");
+            CopyExample(folder);
+            long libraryLength = new FileInfo(Path.Combine(folder, "Torritix.SupportAssist.Client.dll")).Length;
+
+            RunExample(folder, "from the store", Path.Combine(folder, "..", "unused.log"));
+
+            Assert.Equal(libraryLength, new FileInfo(Path.Combine(folder, "Torritix.SupportAssist.Client.dll")).Length);
+            Assert.EndsWith(" INFO LogExample.Program - from the store", File.ReadAllLines(
+                Path.Combine(folder, "..", "Torritix", "SupportAssist", "Agent", "logs", "Application", "SupportAssistAgent.log")).Single());
         }
 
         [Fact]
@@ -126,11 +173,7 @@ namespace Torritix.SupportAssist.Client.Tests
             // LogManager configures once per process, so the example runs in a process of its own,
             // from a folder that holds the library and a log4net5.config.
             string folder = Path.GetDirectoryName(NewLogFile());
-            Directory.CreateDirectory(folder);
-            foreach (string name in new[] { "LogExample.dll", "LogExample.runtimeconfig.json", "Torritix.SupportAssist.Client.dll", "log4net.dll" })
-            {
-                File.Copy(Path.Combine(AppContext.BaseDirectory, name), Path.Combine(folder, name));
-            }
+            CopyExample(folder);
 
             File.WriteAllText(Path.Combine(folder, "log4net5.config"),
                 @"<log4net>
@@ -142,16 +185,7 @@ namespace Torritix.SupportAssist.Client.Tests
                   </log4net>");
             string file = Path.Combine(folder, "example.log");
 
-            ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true };
-            start.ArgumentList.Add(Path.Combine(folder, "LogExample.dll"));
-            start.ArgumentList.Add(file);
-            using (Process example = Process.Start(start))
-            {
-                example.StandardInput.WriteLine("hello");
-                example.StandardInput.Close();
-                example.WaitForExit();
-                Assert.Equal(0, example.ExitCode);
-            }
+            RunExample(folder, "hello", file);
 
             Assert.Equal(new[] { "INFO|LogExample.Program|hello" }, File.ReadAllLines(file));
         }
