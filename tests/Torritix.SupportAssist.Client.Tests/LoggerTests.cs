@@ -109,9 +109,9 @@ namespace Torritix.SupportAssist.Client.Tests
         {
             // A logger without a path keeps the path an earlier one gave, so the default shows only
             // in a process of its own, where the example is given no path.
-            string line = Guid.NewGuid().ToString("N");
-            RunExample(AppContext.BaseDirectory, line);
-            Assert.EndsWith(" INFO LogExample.Program - " + line, File.ReadAllLines(
+            string message = Guid.NewGuid().ToString("N");
+            RunExample(AppContext.BaseDirectory, message);
+            Assert.EndsWith(" INFO LogExample.Program - " + message, File.ReadAllLines(
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                     "Torritix", "SupportAssist", "Agent", "logs", "Application", "SupportAssistAgent.log")).Last());
 
