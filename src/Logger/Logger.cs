@@ -50,10 +50,8 @@ namespace Torritix.SupportAssist.Client.Logger
                 // path moves all logging to that path.
                 foreach (IAppender configuredAppender in ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Root.Appenders)
                 {
-                    if (configuredAppender is FileAppender)
+                    if (configuredAppender is FileAppender appender)
                     {
-                        FileAppender appender = (FileAppender)configuredAppender;
-
                         appender.File = logPath;
                         appender.AppendToFile = true;
                         // The new File value takes effect only after ActivateOptions reopens the
