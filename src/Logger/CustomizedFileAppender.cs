@@ -31,8 +31,7 @@ namespace Torritix.SupportAssist.Client.Logger
                 // of them, not just the current one.
                 if (LogQueueManager.IsItemPresent())
                 {
-                    LoggingEvent logEvent = null;
-                    while (LogQueueManager.Dequeue(out logEvent))
+                    while (LogQueueManager.Dequeue(out LoggingEvent logEvent))
                     {
                         if (logEvent != null)
                         {
